@@ -1,0 +1,12 @@
+namespace ElleLia.VF.Combat.Logic
+{
+    /// <summary>
+    /// Target condition; None is the living state.
+    /// </summary>
+    internal enum CurrentStatus
+    {
+        None,
+        Unconscious,
+        Dead
+    }
+}
