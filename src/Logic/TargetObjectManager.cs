@@ -117,14 +117,15 @@ namespace ElleLia.VF.Combat.Logic
 
         public void Hit(HitArgs p_args, bool p_withSFX = true)
         {
+            // Listeners see the hit before health changes, so they read the pre-hit health and
+            // can still change the damage.
+            OnBeforeHit?.Invoke(this, p_args);
+
             // Resistance is a fraction of damage removed: 30 damage with resistance 0.25 gives
             // 22.5, and resistance of 1 or more gives 0. A target without the resistance statistic
             // takes full damage.
             var resistance = _resistanceStat?.GetValue(true) ?? 0f;
             var damageToApply = Mathf.Max(0f, p_args.Damage * (1f - resistance));
-
-            // Listeners see the hit before health changes, so they read the pre-hit health.
-            OnBeforeHit?.Invoke(this, p_args);
 
             // Reaching zero here raises the health update that runs the death handling, before the
             // hit sound check and the OnHit event below.

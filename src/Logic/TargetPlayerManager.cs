@@ -141,9 +141,9 @@ namespace ElleLia.VF.Combat.Logic
 					_waitForCoroutine.Pop();
 					return;
 				}
-				// Yielded values that are not IEnumerator, such as WaitForSecondsRealtime or
-				// WaitForEndOfFrame, are not waited on here: they only cost the one tick in which
-				// they were yielded.
+				// A yielded IEnumerator, such as WaitForSecondsRealtime, is pushed and waited on
+				// until it ends; other values, such as WaitForEndOfFrame, only cost the one tick in
+				// which they were yielded.
 				if (enumerator.Current is IEnumerator waitCoroutine)
 				{
 					_waitForCoroutine.Push(waitCoroutine);
@@ -407,8 +407,8 @@ namespace ElleLia.VF.Combat.Logic
 			yield return new WaitForEndOfFrame(); // Animator needs a frame to change to another animation
 			_playerAnimatorManager.Animator.StopPlayback();
 			_playerAnimatorManager.Animator.enabled = false;
-			// This wait only lasts one tick under the manual stepping in TickElement, not three
-			// real seconds.
+			// WaitForSecondsRealtime is an IEnumerator, so the manual stepping in TickElement waits
+			// the three seconds.
 			yield return new WaitForSecondsRealtime(3);
 			yield return _uiSceneManager
 				.GetPanel<HUDPanelController>(PanelController.PauseMenuPanelId)
