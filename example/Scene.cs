@@ -186,7 +186,7 @@ namespace ElleLia.VF.Combat.Example
                 .Set("_respawnWaypoint", RespawnWaypoint)
                 .Set("_deathAnimation", Animation<AnimationDataSO>("Player_Death", 1f))
                 .Set("_wakeUpAnimation", Animation<AnimationDataSO>("Wake_Up", 1f))
-                .Set("_idleHandAnimation", Animation<AnimationDataSO>("Idle_Hand", 1f, true))
+                .Set("_idleHandAnimation", Animation<AnimationDataSO>("Idle_Hand", 1f))
                 .Set("_unconsciousnessTimeInHours", (byte)8)
                 .Set("_layerMask", (LayerMask)(1 << (int)LayerId.Terrain))
                 .Set("_deathPouchNavigationDefinition", Asset<NavigationObjectDefinitionSO>("Death_Pouch"));

@@ -37,6 +37,10 @@ public class Object
     public static T Instantiate<T>(T p_original, Transform p_parent) where T : Object =>
         (T)Cloner.Clone(p_original, p_parent, true, null);
 
+    /// <summary>The components of type T on active scene objects.</summary>
+    public static T[] FindObjectsOfType<T>() where T : Object =>
+        PlayerLoop.Objects.Where(p_go => p_go.activeInHierarchy).SelectMany(p_go => p_go.GetComponents<T>()).ToArray();
+
     public override string ToString() => $"{name} ({GetType().FullName})";
 }
 
