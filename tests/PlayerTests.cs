@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ElleLia.Core.Animator.Data;
 using ElleLia.Core.Animator.Logic;
 using ElleLia.Core.Architecture.Data;
 using ElleLia.Core.Statistics.Logic;
@@ -22,6 +23,8 @@ using ElleLia.VF.Items.Inventory.Logic;
 using ElleLia.VF.Items.Inventory.Pouches.Logic;
 using ElleLia.VF.LargeResources.Logic;
 using ElleLia.VF.Movement.Logic;
+using ElleLia.VF.Settlement.Data;
+using ElleLia.VF.Settlement.Logic;
 using ElleLia.VF.Terrain.Waypoints.Data;
 using ElleLia.VF.UI.Presentation;
 using ElleLia.VF.Visualization.Logic;
@@ -176,6 +179,33 @@ namespace ElleLia.VF.Combat.Tests
             altar.EndRitualAnimation();
 
             Assert.True(interaction.IsFinished);
+            Assert.True(Frozen(scene));
+        }
+
+        [Fact]
+        public void Death_AtAWorkstation_FinishesItsInteractionThenWaitsForTheFinishAnimation()
+        {
+            var scene = new Scene().Start();
+            var stage = new GameObject("Stage");
+            stage.SetActive(false);
+            var animator = stage.AddComponent<UnityEngine.Animator>();
+            stage.AddComponent<ModulesInstaller>().Installing = p_container => new AnimatorObjectManager(p_container, animator);
+            stage.SetActive(true);
+            PlayerLoop.RunFrame();
+            var stageAnimator = stage.GetComponent<ModulesInstaller>().ObjectContainer.GetElement<IAnimatorObjectManager>();
+            var loop = ScriptableObject.CreateInstance<AnimationDataSO>().Set("_loop", true);
+            var finish = ScriptableObject.CreateInstance<AnimationDataSO>().Set("_length", 0.5f);
+            finish.name = "Stage_Finish";
+            stageAnimator.Play(loop);
+            scene.OnPlayer<WorkStationUserPlayerManager>().EnterWorkStation(stage, stageAnimator,
+                ScriptableObject.CreateInstance<WorkStationStageConfigSO>().Set("AnimationLoop", loop).Set("AnimationFinish", finish));
+
+            Kill(scene);
+
+            Assert.Null(scene.OnPlayer<IInteractionPlayerManager>().CurrentInteraction);
+            Assert.Same(finish, stageAnimator.CurrentAnimation);
+            Assert.False(Frozen(scene));
+            PlayerLoop.RunSeconds(0.6f);
             Assert.True(Frozen(scene));
         }
 

@@ -226,8 +226,12 @@ namespace ElleLia.VF.Settlement.Logic
             Container.GetElement<InteractionPlayerManager>(false)?.StartInteraction(ExitWorkStation);
         }
 
+        /// <summary>Leaving plays the stage's finish animation, when it has one.</summary>
         public void ExitWorkStation()
         {
+            var finish = Stage?.Config.AnimationFinish;
+            if (finish != null)
+                StageAnimatorManager.Play(finish);
             StageContainer = null;
             StageAnimatorManager = null;
             Stage = null;
