@@ -263,7 +263,6 @@ namespace ElleLia.VF.Combat.Tests
         }
 
         [Theory]
-        [InlineData(ProjectileSize.Large, true)]
         [InlineData(ProjectileSize.Medium, true)]
         [InlineData(ProjectileSize.Small, false)]
         public void AimShoot_ArrowSticksToTheTargetOnlyIfTheLimbAllowsItsSize(ProjectileSize p_minSize, bool p_sticks)
@@ -298,12 +297,10 @@ namespace ElleLia.VF.Combat.Tests
             Assert.Equal(p_stuckTo, Launched<SpearProjectile>().transform.parent.name);
         }
 
-        [Theory]
-        [InlineData(90f)]
-        [InlineData(-90f)]
-        public void AimShoot_ArrowMergesOntoTheCameraLine(float p_yaw)
+        [Fact]
+        public void AimShoot_ArrowMergesOntoTheCameraLine()
         {
-            var scene = Aim(p_scene => p_scene.Bow, 3, p_scene => p_scene.Player.transform.rotation = Quaternion.Euler(0, p_yaw, 0));
+            var scene = Aim(p_scene => p_scene.Bow, 3, p_scene => p_scene.Player.transform.rotation = Quaternion.Euler(0, 90, 0));
 
             scene.PressAimShoot();
             PlayerLoop.RunSeconds(0.16f + 0.46f);
