@@ -128,6 +128,8 @@ namespace ElleLia.VF.Combat.Tests
                 .GetComponent<Projectile>();
             var hits = new List<RaycastHit>();
             spear.OnHit += (p_projectile, p_hit) => hits.Add(p_hit);
+            // A target's own collider on the default layer, right ahead: no hit, the spear flies through.
+            scene.Dummy.AddComponent<Collider>().Set("center", new Vector3(0, 1.5f, -0.7f)).Set("size", new Vector3(1, 1, 0.2f));
 
             spear.Launch(5, 10, scene.Config.HitLayers);
             var start = spear.transform.position;
@@ -259,6 +261,7 @@ namespace ElleLia.VF.Combat.Tests
             Assert.DoesNotContain(scene.OnPlayer<InventoryObjectManager>().Stacks, p_s => p_s.Item == scene.Arrow);
             Assert.False(quiver.GO.activeSelf);
             Assert.False(scene.OnPlayer<IAttackerPlayer>().IsAiming);
+            Assert.False(scene.OnPlayer<IMovementPlayerManager>().DisableComposite);
             Assert.Null(Playing(scene));
         }
 

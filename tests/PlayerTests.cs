@@ -18,6 +18,7 @@ using ElleLia.VF.DateTime.Logic;
 using ElleLia.VF.Dialogues.Logic;
 using ElleLia.VF.Gods.Logic;
 using ElleLia.VF.Interaction.Logic;
+using ElleLia.VF.Items.Data;
 using ElleLia.VF.Items.Inventory.Equipment.Logic;
 using ElleLia.VF.Items.Inventory.Logic;
 using ElleLia.VF.Items.Inventory.Pouches.Logic;
@@ -98,8 +99,8 @@ namespace ElleLia.VF.Combat.Tests
             var scene = new Scene().Start();
             var player = scene.OnPlayer<TargetPlayerManager>();
             var inventory = scene.OnPlayer<InventoryObjectManager>();
-            var arrows = inventory.Add(scene.Arrow, 3);
-            inventory.Add(scene.Spear, 1, true);
+            inventory.Add(scene.Arrow, 3);
+            var spear = inventory.Add(scene.Spear, 1, true);
             scene.CameraHolder.localEulerAngles = new Vector3(30, 0, 0);
             var log = Log(scene);
 
@@ -115,8 +116,8 @@ namespace ElleLia.VF.Combat.Tests
             PlayerLoop.RunSeconds(1f);
             Assert.Equal(new[] { "Player_Death", "OnDeath" }, log);
             var pouch = scene.Get<PouchesSceneManager>().Pouches.Single();
-            Assert.Equal(new[] { arrows }, pouch.Stacks);
-            Assert.Empty(inventory.Stacks);
+            Assert.Equal(new[] { ((Item)scene.Arrow, 3) }, pouch.Stacks.Select(p_s => (p_s.Item, p_s.Amount)));
+            Assert.Equal(new[] { spear }, inventory.Stacks);
             var navigation = pouch.Container.GameObject.GetComponentInChildren<NavigationObject>();
             Assert.True(navigation.Enabled);
             Assert.Same(scene.PlayerConfig.DeathPouchNavigationDefinition, navigation.Definition);
@@ -165,20 +166,22 @@ namespace ElleLia.VF.Combat.Tests
             Assert.True(Frozen(scene));
         }
 
-        [Fact]
-        public void Death_DuringARitual_WaitsForItsEndThenFinishesTheInteraction()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Death_DuringARitual_WaitsForItsEndThenFinishesTheInteraction(bool p_interacting)
         {
             var scene = new Scene().Start();
             var altar = new AltarObjectManager(new ObjectContainer(scene.Container, new GameObject("Altar")));
             altar.StartRitualAnimation();
-            var interaction = scene.OnPlayer<InteractionPlayerManager>().StartInteraction();
+            var interaction = p_interacting ? scene.OnPlayer<InteractionPlayerManager>().StartInteraction() : null;
 
             Kill(scene);
             PlayerLoop.RunSeconds(1);
-            Assert.False(Frozen(scene) || interaction.IsFinished);
+            Assert.False(Frozen(scene) || interaction?.IsFinished == true);
             altar.EndRitualAnimation();
 
-            Assert.True(interaction.IsFinished);
+            Assert.True(interaction?.IsFinished ?? true);
             Assert.True(Frozen(scene));
         }
 
@@ -396,6 +399,19 @@ namespace ElleLia.VF.Combat.Tests
             Assert.Equal(1, Posted(scene.Camera.gameObject, "Main_Menu_Button"));
             Assert.True(hud.IsFadedOut);
             Assert.Equal("MainMenu", scenes.LoadedScene);
+        }
+
+        [Fact]
+        public void DeathPanel_MainMenuWithoutAHudLoadsAtOnce()
+        {
+            var scene = new Scene().Start();
+            scene.Get<UiSceneManager>().GetPanel<DeathUIController>(Scene.DEATH_PANEL_ID).Set("_hudController", null);
+            Kill(scene);
+            PlayerLoop.RunSeconds(2);
+
+            Click(scene.DeathPanel, "Btn_MainMenu");
+
+            Assert.Equal("MainMenu", scene.Project.GetElement<ScenesProjectManager>().LoadedScene);
         }
 
         [Fact]

@@ -316,8 +316,7 @@ namespace ElleLia.VF.Combat.Logic
             // Negative force: the arrow prefab is launched along its negative axis.
             proj.Launch(-1f * _combat.Config.ShootableForce, GetDamage() * _combat.Config.ShootableAttackModifier, _combat.Config.HitLayers);
 
-            // Cleared directly, not through DisableAim, so no cancel animation plays when the last
-            // arrow is fired.
+            // Cleared at once; DisableAim below plays the cancel animation, silently before a reload.
             _isAiming = false;
 
             ToggleAmmunition(false);
@@ -332,6 +331,10 @@ namespace ElleLia.VF.Combat.Logic
                 {
                     PlayMode = PlayMode.AlwaysRestart
                 }).Started(() => ReloadAmmunition()).Ended(() => _isReloading = false);
+            }
+            else
+            {
+                DisableAim();
             }
         }
 

@@ -129,6 +129,8 @@ namespace ElleLia.VF.Combat.Logic
             Debug.DrawRay(_checkTransform.position, p_direction.normalized * _checkDistance, Color.blue, 120);
             if (Physics.Raycast(_checkTransform.position, p_direction.normalized, out var hitInfo, _checkDistance, _collisionMask))
             {
+                // A target installer on the default layer is no hit: the projectile flies on.
+                if (hitInfo.collider.gameObject.GetComponent<TargetObjectInstaller>() && hitInfo.collider.gameObject.layer == 0) return false;
                 // Snaps the projectile into place before listeners hear about the hit.
                 Penetrate(hitInfo.point, p_direction);
                 HandleHit(hitInfo);
@@ -141,9 +143,6 @@ namespace ElleLia.VF.Combat.Logic
         private void HandleHit(RaycastHit p_hitInfo)
         {
             if (_isHit || !_isInitialized) return;
-            // A target installer on the default layer is skipped, yet Penetrate has already moved
-            // the projectile and the caller still returns true.
-            if (p_hitInfo.collider.gameObject.GetComponent<TargetObjectInstaller>() && p_hitInfo.collider.gameObject.layer == 0) return;
             _isHit = true;
             _isInitialized = false;
 

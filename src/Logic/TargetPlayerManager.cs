@@ -505,7 +505,7 @@ namespace ElleLia.VF.Combat.Logic
 
 		private void WaitForInteractionBeforeStart()
 		{
-			_playerInteractionManager.CurrentInteraction.FinishInteraction();
+			_playerInteractionManager.CurrentInteraction?.FinishInteraction();
 			if (_playerAnimatorManager.CurrentAnimation != null)
 			{
 				WaitForAnimationEnd(_playerAnimatorManager, _playerAnimatorManager.CurrentAnimation.ElementName, WaitForMovementBeforeStart);
@@ -656,10 +656,14 @@ namespace ElleLia.VF.Combat.Logic
 		
 		private void CreatePouchWithItems()
 		{
-			// Items that are bounded stay with the player. Everything else goes into the pouch,
-			// and the inventory is then cleared completely.
-			var pouch = _pouchesManager.CreatePouch(_playerInventoryManager.GetAllStacksWithoutBounded().ToArray(), true);
-			_playerInventoryManager.RemoveAll();
+			// Items that are bounded stay with the player. Everything else goes into the pouch
+			// and is removed from the inventory.
+			var stacks = _playerInventoryManager.GetAllStacksWithoutBounded().ToArray();
+			var pouch = _pouchesManager.CreatePouch(stacks, true);
+			foreach (var stack in stacks)
+			{
+				_playerInventoryManager.Remove(stack.Item, stack.Amount);
+			}
 
 			NavigationObject navigationObject = pouch.Container.GameObject.GetComponentInChildren<NavigationObject>();
 			// Assumes the pouch prefab has a NavigationObject child; if it does not, this line

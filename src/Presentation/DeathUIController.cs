@@ -25,7 +25,7 @@ namespace ElleLia.VF.Combat.Presentation
 
             // While this panel is active, the input scene manager is told that UI input is
             // enabled.
-            _inputSceneManager.EnableUiInput += () => IsActive;
+            _inputSceneManager.EnableUiInput += IsUiInputEnabled;
             _audioManager = SceneContainer.GetElement<ISceneAudioManager>();
             _sfxCollection = p_sfxCollection;
             _currentCamera = Camera.main;
@@ -43,6 +43,7 @@ namespace ElleLia.VF.Combat.Presentation
         public override void OnDispose()
         {
             _targetPlayerManager.OnDeath -= PlayerDeathHandler;
+            _inputSceneManager.EnableUiInput -= IsUiInputEnabled;
         }
         public override void ActivationLogic()
         {
@@ -76,6 +77,10 @@ namespace ElleLia.VF.Combat.Presentation
         #endregion
 
         #region PRIVATE_METHODS
+        private bool IsUiInputEnabled()
+        {
+            return IsActive;
+        }
         private void PlayerDeathHandler()
         {
             ShowHidePanel(true);
@@ -94,8 +99,13 @@ namespace ElleLia.VF.Combat.Presentation
         {
             _audioManager.Post(_sfxCollection.MainMenuButtonSFX, _currentCamera.gameObject);
             SetCursorAvailability(false);
-            // The main menu scene loads only after the one second HUD fade finishes. Unlike the
-            // other HUD calls, this one is not null-conditional.
+            // The main menu scene loads only after the one second HUD fade finishes, or at once
+            // without a HUD.
+            if (_hudController == null)
+            {
+                _scenesManager.LoadMainMainMenuScene();
+                return;
+            }
             _hudController.FadeOut(1, () => { _scenesManager.LoadMainMainMenuScene(); });
         }
         #endregion

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using ElleLia.Core.Architecture.Data;
 using ElleLia.Core.Architecture.Logic;
 using ElleLia.VF.Items.Data;
@@ -206,7 +207,6 @@ namespace ElleLia.VF.Items.Inventory.Logic
     {
         bool Remove(Item p_item, int p_amount);
         IEnumerable<ItemStack> GetAllStacksWithoutBounded();
-        void RemoveAll();
     }
 
     public interface ILootableObjectManager
@@ -244,8 +244,6 @@ namespace ElleLia.VF.Items.Inventory.Logic
         }
 
         public IEnumerable<ItemStack> GetAllStacksWithoutBounded() => _stacks.FindAll(s => !s.Bounded);
-
-        public void RemoveAll() => _stacks.Clear();
     }
 
     public class LootableObjectManager : LogicManager<IObjectContainer>, ILootableObjectManager
@@ -299,7 +297,8 @@ namespace ElleLia.VF.Items.Inventory.Pouches.Logic
 
         public PouchObjectManager(IObjectContainer p_container, ItemStack[] p_stacks) : base(p_container)
         {
-            Stacks = p_stacks;
+            // The pouch holds its own stacks, apart from the inventory's.
+            Stacks = p_stacks.Select(s => new ItemStack(s.Item, s.Amount, s.Bounded)).ToArray();
         }
     }
 }
