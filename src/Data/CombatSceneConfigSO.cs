@@ -107,7 +107,7 @@ namespace ElleLia.VF.Combat.Data
         [SerializeField] private ItemCategorySO[] _twoHandedCategories;
 
         /// <summary>
-        /// Name and id pairs must match the project layer settings; Projectile hardcodes 16.
+        /// Name and id pairs must match the project layer settings.
         /// </summary>
         public const string TARGET_LAYER = "Target";
         public const int TARGET_LAYER_ID = 15;

@@ -70,8 +70,8 @@ namespace ElleLia.VF.Combat.Logic
 
             if (_statistics != null)
             {
-                _attackDamageStat = _statistics.GetStatistic(new UintID(196634u), false);
-                _attackRangeStat = _statistics.GetStatistic(new UintID(196642u), false);
+                _attackDamageStat = _statistics.GetStatistic(new UintID(CombatSceneConfigSO.ATTACK_DAMAGE_STAT_ID), false);
+                _attackRangeStat = _statistics.GetStatistic(new UintID(CombatSceneConfigSO.ATTACK_RANGE_STAT_ID), false);
             }
         }
 
@@ -154,15 +154,15 @@ namespace ElleLia.VF.Combat.Logic
                     out RaycastHit hitInfo, GetRange(),
                     (int)_combat.Config.HitLayers))
             {
-                // The hit layer picks the handling: 9 goes to terrain, 15 to a target, and every
-                // other layer in the mask is treated as a surface.
+                // The hit layer picks the handling: terrain, a target limb, and every other layer in
+                // the mask is treated as a surface.
                 switch (hitInfo.transform.gameObject.layer)
                 {
-                    case 9:
+                    case (int)LayerId.Terrain:
                         HitTerrain(hitInfo);
                         break;
 
-                    case 15:
+                    case (int)LayerId.TargetLimb:
 
                         HitTarget(hitInfo, out TargetLimbTrigger _, null);
                         break;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using ElleLia.VF.Combat.Data;
 using ElleLia.VF.Extraction.Logic;
 using ElleLia.VF.Items.Data;
 using UnityEngine;
@@ -97,8 +98,7 @@ namespace ElleLia.VF.Combat.Logic
             _collisionMask = p_collisionMask;
             _isInitialized = true;
             _damage = p_damage;
-            // Matches PROJECTILE_LAYER_ID in the combat scene config.
-            gameObject.layer = 16; //Projectile Layer
+            gameObject.layer = CombatSceneConfigSO.PROJECTILE_LAYER_ID;
             Vector3 force = transform.up * p_shootPower;
             // The pickup stays blocked while in flight and is released on hit.
             if (_pickableInstaller != null) _pickableInstaller.Manager.BlockInteraction = true;

@@ -64,12 +64,12 @@ namespace ElleLia.VF.Combat.Logic
         {
             StatisticsManager = Container.GetElement<IStatisticsObjectManager>();
             HealthPoints = StatisticsManager.GetExhaustibleStatistic(new UintID(196619u));
-            _resistanceStat = StatisticsManager.GetStatistic(new UintID(196635u), false);
+            _resistanceStat = StatisticsManager.GetStatistic(new UintID(CombatSceneConfigSO.RESISTANCE_STAT_ID), false);
 
             for (var i = 0; i < _limbTriggers.Length; i++)
             {
                 _limbTriggers[i].Initialize(Container);
-                _limbTriggers[i].gameObject.layer = 15;
+                _limbTriggers[i].gameObject.layer = (int)LayerId.TargetLimb;
                 _limbTriggers[i].OnHit += LimbHitHandler;
             }
 
