@@ -163,7 +163,7 @@ namespace ElleLia.VF.Combat.Logic
             _isStartingAiming = true;
 
             // Play Start Aiming Animation
-            var p_startTask = _animatorManager.Play(_combat.Config.AimStartAnimationDefinition, new AnimationPlayConfiguration()
+            var startTask = _animatorManager.Play(_combat.Config.AimStartAnimationDefinition, new AnimationPlayConfiguration()
             {
                 Config = new ConfigGesture()
                 {
@@ -174,14 +174,14 @@ namespace ElleLia.VF.Combat.Logic
             });
             // Composite movement is disabled only once the start animation has ended, so an aim
             // cancelled early never leaves it disabled.
-            p_startTask.Ended(() =>
+            startTask.Ended(() =>
             {
                 _movementManager.DisableComposite = true;
                 _isStartingAiming = false;
             });
 
             // Play Loop Aiming Animation
-            var p_loopTask = _animatorManager.Play(_combat.Config.AimLoopAnimationDefinition, new AnimationPlayConfiguration()
+            _animatorManager.Play(_combat.Config.AimLoopAnimationDefinition, new AnimationPlayConfiguration()
             {
                 Config = new ConfigGesture()
                 {
@@ -203,7 +203,7 @@ namespace ElleLia.VF.Combat.Logic
             _isStartingAiming = false;
 
             // Play Cancel Aim Animation
-            var p_startTask = _animatorManager.Play(_combat.Config.AimCancelAnimationDefinition, new AnimationPlayConfiguration()
+            var cancelTask = _animatorManager.Play(_combat.Config.AimCancelAnimationDefinition, new AnimationPlayConfiguration()
             {
                 PlayMode = PlayMode.IgnoreIfPlaying,
                 ClearQueue = true,
@@ -211,12 +211,12 @@ namespace ElleLia.VF.Combat.Logic
             });
             // A null task means the cancel animation is already playing (IgnoreIfPlaying), so the
             // running one keeps its state.
-            if (p_startTask == null)
+            if (cancelTask == null)
                 return;
             _movementManager.DisableComposite = false;
             _isCancelingAiming = true;
-            p_startTask.ForceDequeue = true;
-            p_startTask.Ended(() => _isCancelingAiming = false);
+            cancelTask.ForceDequeue = true;
+            cancelTask.Ended(() => _isCancelingAiming = false);
         }
 
         /// <summary>
@@ -229,14 +229,14 @@ namespace ElleLia.VF.Combat.Logic
             if (!_isAiming)
                 return;
             // Play Shooting Animation
-            var p_startTask = _animatorManager.Play(_combat.Config.AimShootAnimationDefinition, new AnimationPlayConfiguration()
+            var shootTask = _animatorManager.Play(_combat.Config.AimShootAnimationDefinition, new AnimationPlayConfiguration()
             {
                 ClearQueue = true
             });
-            if (p_startTask == null)
+            if (shootTask == null)
                 return;
             _isShooting = true;
-            p_startTask.Ended(() => _isShooting = false);
+            shootTask.Ended(() => _isShooting = false);
             // A thrown tool leaves the hand, so the animation set is exited immediately.
             if (_currentMainHandTool.AimType == AimType.Throw)
                 _animatorManager.ExitSet(null);
@@ -305,12 +305,12 @@ namespace ElleLia.VF.Combat.Logic
             // Spawn Ammunition GameObject
             var pos = _currentAmmunitionEqStack.GO.transform.position;
             var rot = _currentAmmunitionEqStack.GO.transform.rotation;
-            var p_itemPrefab = (_currentAmmunitionEqStack.ItemStack.Item as ToolItem).EquippableData.GetPrefab();
-            var p_shootableGO = Container.Scene.InstantiatePrefab(p_itemPrefab);
+            var itemPrefab = (_currentAmmunitionEqStack.ItemStack.Item as ToolItem).EquippableData.GetPrefab();
+            var shootableGO = Container.Scene.InstantiatePrefab(itemPrefab);
             // Detached so the arrow does not follow the player's transform.
-            p_shootableGO.transform.parent = null;
-            p_shootableGO.transform.SetPositionAndRotation(pos, rot);
-            var proj = p_shootableGO.GetComponent<ArrowProjectile>();
+            shootableGO.transform.parent = null;
+            shootableGO.transform.SetPositionAndRotation(pos, rot);
+            var proj = shootableGO.GetComponent<ArrowProjectile>();
             proj.OnHit += ProjectileHitHandler;
             proj.Setup(_movementManager.CameraHolder);
             // Negative force: the arrow prefab is launched along its negative axis.
