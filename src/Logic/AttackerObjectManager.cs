@@ -152,7 +152,7 @@ namespace ElleLia.VF.Combat.Logic
             if (Physics.SphereCast(AttackRaycastOrigin, _combat.Config.AttackRaycastRadius,
                     AttackRaycastDirection,
                     out RaycastHit hitInfo, GetRange(),
-                    (int)_combat.Config.HitLayers))
+                    _combat.Config.HitLayers))
             {
                 // The hit layer picks the handling: terrain, a target limb, and every other layer in
                 // the mask is treated as a surface.

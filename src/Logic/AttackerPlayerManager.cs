@@ -314,7 +314,7 @@ namespace ElleLia.VF.Combat.Logic
             proj.OnHit += ProjectileHitHandler;
             proj.Setup(_movementManager.CameraHolder);
             // Negative force: the arrow prefab is launched along its negative axis.
-            proj.Launch(-1f * _combat.Config.ShootableForce, GetDamage() * _combat.Config.ShootableAttackModifier, _combat.Config.HitLayers);
+            proj.Launch(-_combat.Config.ShootableForce, GetDamage() * _combat.Config.ShootableAttackModifier, _combat.Config.HitLayers);
 
             // Cleared at once; DisableAim below plays the cancel animation, silently before a reload.
             _isAiming = false;
@@ -510,7 +510,7 @@ namespace ElleLia.VF.Combat.Logic
 
         private bool IsEquippingAimingTool()
         {
-            return _currentMainHandTool != null ? _currentMainHandTool.CanAim : false;
+            return _currentMainHandTool != null && _currentMainHandTool.CanAim;
         }
 
         private bool HasAmmunition()

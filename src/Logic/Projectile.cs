@@ -83,7 +83,7 @@ namespace ElleLia.VF.Combat.Logic
         private void UpdateGravity()
         {
             // With 9.8 and a 0.02 s step, vertical speed drops by 0.196 each step.
-            _velocity.y += -1f * (_gravityAcceleration) * Time.fixedDeltaTime;
+            _velocity.y -= _gravityAcceleration * Time.fixedDeltaTime;
             // LookRotation needs a nonzero velocity.
             transform.rotation = Quaternion.LookRotation(_velocity) * _forward;
             transform.position += _velocity * Time.fixedDeltaTime;
@@ -159,7 +159,7 @@ namespace ElleLia.VF.Combat.Logic
         {
             if (_pickableInstaller == null) return;
             //Pickable Layer
-            var layerId = (int)_size <= (int)ProjectileSize.Medium ? 18 : 7;
+            var layerId = _size <= ProjectileSize.Medium ? 18 : 7;
             gameObject.layer = layerId;
             
             //Small and Medium are on Layer 18

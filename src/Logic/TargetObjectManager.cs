@@ -161,8 +161,7 @@ namespace ElleLia.VF.Combat.Logic
             // The limb modifier scales the raw damage before resistance; 20 damage on a limb with
             // modifier 1.5 becomes 30. The result is written back into the arguments, so
             // OnBeforeHit and OnHit listeners see the scaled value.
-            var damage = Mathf.Max(0f, p_args.Damage * p_limb.Definition.Modifier);
-            p_args.Damage = damage;
+            p_args.Damage = Mathf.Max(0f, p_args.Damage * p_limb.Definition.Modifier);
             LimbHit(p_args);
         }
 

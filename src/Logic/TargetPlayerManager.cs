@@ -114,12 +114,8 @@ namespace ElleLia.VF.Combat.Logic
 			// collapse cannot start until the current one sets the status back to None.
 			if (_currentStatus == CurrentStatus.None)
 			{
-				// Copied to a local so the null check and the call see the same delegate. With
-				// several subscribers, only the last handler's result is returned.
-				Func<bool> invokation = OnGetWastedStatus;
-				bool? isWasted = invokation?.Invoke();
-				
-				if (isWasted.HasValue && isWasted.Value)
+				// With several subscribers, only the last handler's result is returned.
+				if (OnGetWastedStatus?.Invoke() == true)
 				{
 					_currentStatus = CurrentStatus.Unconscious;
 					ProcessStatus();
@@ -213,8 +209,7 @@ namespace ElleLia.VF.Combat.Logic
 
 		private void PublishOnWakeUp()
 		{
-			Action invokation = OnWakeUp;
-			invokation?.Invoke();
+			OnWakeUp?.Invoke();
 		}
 
 		/// <summary>
