@@ -16,12 +16,12 @@ using ElleLia.VF.Combat.Data;
 
 namespace ElleLia.VF.Combat.Logic
 {
+    /// <summary>
+    /// Base attacker that turns an attack animation event into a sphere cast and plays hit
+    /// effects for whatever was struck.
+    /// </summary>
     internal abstract partial class AttackerObjectManager : LogicManager<IObjectContainer>, IAttacker
     {
-        /// <summary>
-        /// Base attacker that turns an attack animation event into a sphere cast and plays hit
-        /// effects for whatever was struck.
-        /// </summary>
         protected readonly ICoroutinesSceneManager _coroutines;
         protected readonly ICombatSceneManager _combat;
         protected readonly ITerrainSceneManager _terrain;
