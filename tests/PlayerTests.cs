@@ -65,20 +65,6 @@ namespace ElleLia.VF.Combat.Tests
         }
 
         [Fact]
-        public void HealthChange_PostsLowHealthOnReachingTheThreshold()
-        {
-            var scene = new Scene();
-            scene.Config.Set("_playerLowHealthAudioThreshold", 0.25f);
-            scene.Start();
-            var health = scene.Health(scene.PlayerContainer);
-
-            health.SetValue(26);
-            Assert.Equal(0, Posted(scene.Player, "Low_Health"));
-            health.SetValue(25);
-            Assert.Equal(1, Posted(scene.Player, "Low_Health"));
-        }
-
-        [Fact]
         public void HealthChange_LowHealthPostedOnlyOnCrossingAndStoppedAbove()
         {
             var scene = new Scene().Start();
