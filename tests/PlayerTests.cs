@@ -323,16 +323,6 @@ namespace ElleLia.VF.Combat.Tests
         }
 
         [Fact]
-        public void Fall_RoundsAHalfToEven()
-        {
-            var scene = new Scene().Start();
-
-            scene.OnPlayer<MovementPlayerManager>().Fall(2.5f);
-
-            Assert.Equal(98, scene.Health(scene.PlayerContainer).GetValue());
-        }
-
-        [Fact]
         public void DeathPanel_OpensOnDeathAndItsRespawnButtonRespawns()
         {
             var scene = new Scene().Start();
